@@ -32,7 +32,7 @@ namespace KRlPuremBD.Tests
         public void Dispose()
         {
             client.Dispose();
-            server.Close();
+            server.Abort();
         }
 
         static string Text(object packet)
@@ -49,10 +49,10 @@ namespace KRlPuremBD.Tests
             return client;
         }
 
-        /// <summary>Closes the server, so the client's session drops, and opens it again on the same port.</summary>
+        /// <summary>Stops the server, so the client's session drops, and opens it again on the same port.</summary>
         void RestartServer()
         {
-            server.Close();
+            server.Abort();
             server = AppServer.AppServer.Open(port);
         }
 
