@@ -25,7 +25,7 @@ namespace AppServer
             Thread.Sleep(Timeout.Infinite);
         }
 
-        /// <summary>Opens the service at net.tcp://localhost:port/IKRlPuremWCF.</summary>
+        /// <summary>Opens the service at net.tcp://127.0.0.1:port/IKRlPuremWCF, on loopback only.</summary>
         public static ServiceHost Open(int port)
         {
             var host = new ServiceHost(typeof(AppServer));
