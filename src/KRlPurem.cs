@@ -589,8 +589,10 @@ namespace KRlPuremBD
         {
             g_valueA = valueA ;
             g_valueB = valueB;
-            // Each call builds a new channel and keeps the arguments so a later reconnect can
-            // reuse them.
+            // Each call aborts the previous channel, often already faulted, builds a new one and
+            // keeps the arguments so a later reconnect can reuse them.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKRlPuremWCF>(valueA, valueB).Channel;
         }
 
