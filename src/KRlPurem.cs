@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KRlPuremBD.ServiceReference;
-using System.ServiceModel.Description;
 
 namespace KRlPuremBD
 {
@@ -84,7 +83,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // The call is retried only once. If the retry throws, the exception leaves the
                 // method without COM wrapping.
@@ -97,7 +96,7 @@ namespace KRlPuremBD
                 else
                 { return loDataCRemoto; }
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object loDataCRemoto;
@@ -147,7 +146,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object loDataCRemoto;
@@ -156,7 +155,7 @@ namespace KRlPuremBD
                 Params = "";
                 return loDataCRemoto;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object loDataCRemoto;
@@ -191,7 +190,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, BufferEnvio);
@@ -218,7 +217,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -243,7 +242,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -268,7 +267,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -544,7 +543,7 @@ namespace KRlPuremBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // After the reconnect, the input is cast again because the variables declared in
                 // the try block are out of scope here.
@@ -559,7 +558,7 @@ namespace KRlPuremBD
 
                 return liResult;
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object[] pDataININ = (object[])pDataIN;
