@@ -125,7 +125,7 @@ namespace KRlPuremBD
             object[] BufferEnvio;
             // A value that is not an array is wrapped in a one-element array. For example, Params
             // = 5 is sent as {5}, and DBNull is sent as {""}.
-            if ( ((Params is System.Object[])) && !(Params is System.DBNull ))
+            if (Params is System.Object[])
                 BufferEnvio = (object[])Params;
             else
             {
@@ -314,12 +314,10 @@ namespace KRlPuremBD
                 // The raw input is saved before the cast so InicializaServer can replay the same
                 // login after a reconnect.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
-
                 object[] loDataCRemoto;
                 Int32 liResult;
 
-                liResult = com.ProgramLogin(pDataIN, out loDataCRemoto, out p_txtError);
+                liResult = com.ProgramLogin((object[])p_data_in, out loDataCRemoto, out p_txtError);
                 p_data_out = loDataCRemoto;
 
                 return liResult;
@@ -446,10 +444,8 @@ namespace KRlPuremBD
             {
                 // The cast is inside the try block, so input that is not an array reaches the
                 // client as a wrapped COMException.
-                object[] pArrProgramaIN = (object[])pArrPrograma;
-
                 object[] loDataCRemoto;
-                com.BuscarPathProgramaArreglo(pArrProgramaIN, pStParams, pStTipUsua, pStCodUsua, out loDataCRemoto);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out loDataCRemoto);
                 pDataOUT = loDataCRemoto;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -474,12 +470,7 @@ namespace KRlPuremBD
         {
             try
             {
-                object[] pDataININ = (object[])pDataIN;
-
-                Int32 liResult;
-
-                liResult = com.GenerarRMT(pDataININ);
-                return liResult;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -503,9 +494,7 @@ namespace KRlPuremBD
         {
             try
             {
-                object[] pDataININ = (object[])pDataIN;
-
-                com.AsignaEmpresa(pDataININ);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -529,12 +518,10 @@ namespace KRlPuremBD
         {
             try
             {
-                object[] pDataININ = (object[])pDataIN;
-
                 object[] loDataCRemoto;
                 Int32 liResult;
 
-                liResult = com.EjecutarSQL(pDataININ, out loDataCRemoto, out pStError);
+                liResult = com.EjecutarSQL((object[])pDataIN, out loDataCRemoto, out pStError);
                 pDataOUT = loDataCRemoto;
 
                 return liResult;
@@ -545,15 +532,11 @@ namespace KRlPuremBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // After the reconnect, the input is cast again because the variables declared in
-                // the try block are out of scope here.
                 InicializaServer();
-                object[] pDataININ = (object[])pDataIN;
-
                 object[] loDataCRemoto;
                 Int32 liResult;
 
-                liResult = com.EjecutarSQL(pDataININ, out loDataCRemoto, out pStError);
+                liResult = com.EjecutarSQL((object[])pDataIN, out loDataCRemoto, out pStError);
                 pDataOUT = loDataCRemoto;
 
                 return liResult;
@@ -561,12 +544,10 @@ namespace KRlPuremBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataININ = (object[])pDataIN;
-
                 object[] loDataCRemoto;
                 Int32 liResult;
 
-                liResult = com.EjecutarSQL(pDataININ, out loDataCRemoto, out pStError);
+                liResult = com.EjecutarSQL((object[])pDataIN, out loDataCRemoto, out pStError);
                 pDataOUT = loDataCRemoto;
 
                 return liResult;
